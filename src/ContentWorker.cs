@@ -12,7 +12,7 @@ namespace FuriganaReader
 		TabHost tabHost;
 		EditText editOriginal;
 		// Each reading tab's result, kept with the text that it was made from
-		Dictionary<string, KeyValuePair<string, string>> results = new Dictionary<string, KeyValuePair<string, string>> ();
+		Dictionary<string, string[]> results = new Dictionary<string, string[]> ();
 
 		public ContentWorker (MainActivity activity)
 		{
@@ -80,16 +80,16 @@ namespace FuriganaReader
 		void ShowResult (string tag)
 		{
 			string text = editOriginal.Text;
-			KeyValuePair<string, string> result;
-			if (results.TryGetValue (tag, out result) && result.Key == text) {
-				Render (tag, result.Value);
+			string[] result;
+			if (results.TryGetValue (tag, out result) && result [0] == text) {
+				Render (tag, result [1]);
 				return;
 			}
 
 			AndHUD.Shared.Show (activity, activity.Resources.GetString (Resource.String.Processing), maskType: MaskType.Black);
 			MainActivity.NetIO.ProcessContent (text, tag == "furigana" ? NetworkIO.RubyType.Hiragana : NetworkIO.RubyType.Romaji, (data) => {
 				AndHUD.Shared.Dismiss (activity);
-				results [tag] = new KeyValuePair<string, string> (text, data);
+				results [tag] = new [] { text, data };
 				Render (tag, data);
 			}, () => {
 				AndHUD.Shared.Dismiss (activity);
@@ -97,11 +97,11 @@ namespace FuriganaReader
 			});
 		}
 
-		// Night mode uses the background of the settings' preview
+		// Night mode has the settings preview's background
 		void Render (string tag, string data)
 		{
 			Settings s = MainActivity.AppSettings;
-			string page = String.Format ("<html><head><meta charset=\"utf-8\"><style>body{{font-size:{0}pt;color:{1};background-color:{2}}} rt{{font-size:{3}pt;color:{4}}}</style></head><body>{5}</body></html>",
+			string page = String.Format ("<style>body{{font-size:{0}pt;color:{1};background-color:{2}}} rt{{font-size:{3}pt;color:{4}}}</style>{5}",
 				s.FontSize, s.NightMode ? s.FontColorNight : s.FontColor, s.NightMode ? "#2A2A2A" : "#FFFFFF",
 				s.RubySize, s.NightMode ? s.RubyColorNight : s.RubyColor, data);
 			WebView web = activity.FindViewById<WebView> (tag == "furigana" ? Resource.Id.webFurigana : Resource.Id.webRomaji);

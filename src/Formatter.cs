@@ -8,7 +8,6 @@ namespace FuriganaReader
 	{
 		// Turns a page into plain text: head, script and style go with their content, tags that break a line
 		// become line breaks, other tags go, entities are decoded and spaces and blank lines folded.
-		// For example "<p>a &amp;  b</p><p>c</p>" becomes "a & b\n\nc".
 		public static string UnHtml (string html)
 		{
 			if (html.IndexOf ('<') < 0)

@@ -1,5 +1,4 @@
-// Stand-in for Android's API (Xamarin.Android's Android.App): activities, dialogs and the device's side of
-// them (ActivityThread), run for the app by the host in stubs/host as Android runs them. Not Android.
+// Stand-in for Android's API (Xamarin.Android's Android.App), run by the host in stubs/host. Not Android.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +14,6 @@ using Android.Widget;
 
 namespace Android.App
 {
-	[AttributeUsage (AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
 	{
 		public string Label { get; set; }
@@ -35,7 +33,7 @@ namespace Android.App
 		public int Priority { get; set; }
 	}
 
-	// The app's task of activities, its dialog and toasts, and the UI thread, which the host sets
+	// The device's side of the app, which the host sets up
 	public static class ActivityThread
 	{
 		public static readonly List<Activity> Task = new List<Activity> ();
@@ -63,7 +61,6 @@ namespace Android.App
 				activity.OptionsMenu = menu;
 		}
 
-		// A finished activity is destroyed and the one under it resumed; with none left, the app is left
 		internal static void Finish (Activity activity)
 		{
 			activity.OnPause ();
@@ -117,10 +114,10 @@ namespace Android.App
 		public void StartActivity (Type type) => ActivityThread.Post (() => ActivityThread.Launch (type, new Intent ()));
 		public T FindViewById<T> (int id) where T : View => Window.DecorView.FindViewById<T> (id);
 
-		// Only the home screen is there to start: the app is left
+		// Only home is there to start: the app is left
 		public void StartActivity (Intent intent)
 		{
-			if (intent.Categories.Contains (Intent.CategoryHome))
+			if (intent.Category == Intent.CategoryHome)
 				ActivityThread.Post (() => {
 					OnPause ();
 					ActivityThread.Left = true;
@@ -137,7 +134,7 @@ namespace Android.App
 
 		public void SetContentView (int layoutResID) => ((ViewGroup)Window.DecorView).AddView (Inflate (Resources.Xml (layoutResID).Root, null));
 
-		// The stand-in view that the element names, with the id and the texts that its attributes give
+		// The view that the element names, with its id, texts and visibility
 		View Inflate (XElement element, ViewGroup parent)
 		{
 			string name = element.Name.LocalName.Split ('.').Last ();

@@ -1,8 +1,5 @@
-// Stand-in for Android's API (Xamarin.Android's Android.Content, Android.Content.PM and Android.Content.Res):
-// intents, shared preferences kept in the device's data folder, the clipboard and the app's resources,
-// read from the resource files copied beside the app. Not Android.
+// Stand-in for Android's API (Xamarin.Android's Android.Content, .PM and .Res). Not Android.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -22,12 +19,7 @@ namespace Android.Content
 
 		public Resources Resources => Resources.Of (GetType ().Assembly);
 
-		public Java.Lang.Object GetSystemService (string name)
-		{
-			if (name == ClipboardService)
-				return ClipboardManager.Device;
-			return name == InputMethodService ? new InputMethodManager () : null;
-		}
+		public Java.Lang.Object GetSystemService (string name) => name == ClipboardService ? ClipboardManager.Device : name == InputMethodService ? new InputMethodManager () : null;
 
 		public ISharedPreferences GetSharedPreferences (string name, FileCreationMode mode) => new SharedPreferences (Path.Combine (ActivityThread.DataDir, name));
 	}
@@ -52,7 +44,7 @@ namespace Android.Content
 
 		public string Action { get; }
 		public string Type { get; private set; }
-		public ICollection<string> Categories { get; } = new List<string> ();
+		public string Category { get; private set; }
 
 		public Intent SetType (string type)
 		{
@@ -62,7 +54,7 @@ namespace Android.Content
 
 		public Intent AddCategory (string category)
 		{
-			Categories.Add (category);
+			Category = category;
 			return this;
 		}
 
@@ -93,7 +85,7 @@ namespace Android.Content
 		bool Commit ();
 	}
 
-	// Kept as key=value lines in a file of the preferences' name.
+	// key=value lines in a file of that name in the device's data folder
 	class SharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
 	{
 		readonly string path;
@@ -143,15 +135,14 @@ namespace Android.Content
 		public bool HasMimeType (string mimeType) => this.mimeType == mimeType;
 	}
 
-	// One item of one type
 	public class ClipData : Java.Lang.Object
 	{
 		readonly Item item;
 
 		public ClipData (string mimeType, Item item)
 		{
-			Description = new ClipDescription (mimeType);
 			this.item = item;
+			Description = new ClipDescription (mimeType);
 		}
 
 		public ClipDescription Description { get; }
@@ -175,16 +166,15 @@ namespace Android.Content.Res
 {
 	public class Configuration : Java.Lang.Object { }
 
-	// The app's resources: its Resource class, found through the assembly's ResourceDesignerAttribute as
-	// Xamarin finds it, and the files under Resources/ beside the app.
+	// The app's Resource class, found as Xamarin finds it, and its files in Resources/ beside the app
 	public class Resources : Java.Lang.Object
 	{
-		static readonly ConcurrentDictionary<Assembly, Resources> loaded = new ConcurrentDictionary<Assembly, Resources> ();
+		static Resources app;
 		readonly Type designer;
 		readonly string folder;
 		readonly Dictionary<string, XElement> values = new Dictionary<string, XElement> ();
 
-		internal static Resources Of (Assembly app) => loaded.GetOrAdd (app, a => new Resources (a));
+		internal static Resources Of (Assembly assembly) => app ??= new Resources (assembly);
 
 		Resources (Assembly app)
 		{
@@ -199,11 +189,7 @@ namespace Android.Content.Res
 
 		public string GetResourceEntryName (int resid) => Field (resid)?.Name;
 
-		public int GetIdentifier (string name, string defType, string defPackage)
-		{
-			var type = designer.GetNestedTypes ().First (t => t.Name.Equals (defType, StringComparison.OrdinalIgnoreCase));
-			return (int?)type.GetField (name)?.GetValue (null) ?? 0;
-		}
+		public int GetIdentifier (string name, string defType, string defPackage) => (int?)designer.GetNestedType (char.ToUpperInvariant (defType [0]) + defType.Substring (1))?.GetField (name)?.GetValue (null) ?? 0;
 
 		public string GetString (int id) => Text ("@string/" + GetResourceEntryName (id));
 
@@ -212,7 +198,7 @@ namespace Android.Content.Res
 		// A literal, or the string that @string/NAME names
 		internal string Text (string value) => value.StartsWith ("@string/") ? values [value.Substring (8)].Value : value;
 
-		// The file of a layout or menu: Resources/layout/NAME.axml, Resources/menu/NAME.xml
+		// Resources/layout/NAME.axml or Resources/menu/NAME.xml
 		internal XDocument Xml (int id)
 		{
 			var field = Field (id);

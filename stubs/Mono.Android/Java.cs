@@ -1,6 +1,5 @@
-// Stand-in for Android's API (Xamarin.Android's Android.OS, Android.Util, Android.Runtime, Android.Resource,
-// Java.Lang and Java.Lang.Reflect), with one empty type for each namespace that the app only imports.
-// Not Android.
+// Stand-in for Android's API (Xamarin.Android's Android.OS, .Util, .Runtime, Android.Resource, Java.Lang),
+// with one empty type for each namespace that the app only imports. Not Android.
 using System;
 
 namespace Android.OS
@@ -13,16 +12,13 @@ namespace Android.OS
 
 	public static class Build
 	{
-		public static class VERSION
-		{
-			public static BuildVersionCodes SdkInt => BuildVersionCodes.Kitkat;
-		}
+		public static class VERSION { public static BuildVersionCodes SdkInt => BuildVersionCodes.Kitkat; }
 	}
 }
 
 namespace Android.Util
 {
-	// Writes to standard error as logcat shows it.
+	// To standard error, as logcat shows it
 	public static class Log
 	{
 		public static void Debug (string tag, string msg) => Console.Error.WriteLine ("D/" + tag + ": " + msg);
@@ -32,7 +28,6 @@ namespace Android.Util
 
 namespace Android.Runtime
 {
-	[AttributeUsage (AttributeTargets.Assembly)]
 	public sealed class ResourceDesignerAttribute : Attribute
 	{
 		public ResourceDesignerAttribute (string fullName) { FullName = fullName; }
@@ -46,16 +41,8 @@ namespace Android
 	// The framework's resource ids
 	public static class Resource
 	{
-		public static class Attribute
-		{
-			public const int AlertDialogIcon = 16843605;
-		}
-
-		public static class Layout
-		{
-			public const int SimpleSpinnerItem = 17367048;
-			public const int SimpleSpinnerDropDownItem = 17367049;
-		}
+		public static class Attribute { public const int AlertDialogIcon = 16843605; }
+		public static class Layout { public const int SimpleSpinnerItem = 17367048, SimpleSpinnerDropDownItem = 17367049; }
 	}
 }
 
@@ -67,7 +54,7 @@ namespace Java.Lang
 		public void Dispose () { }
 	}
 
-	// The host's views have no hidden fields to set: a field found here changes nothing.
+	// The host has no hidden fields to set
 	public class Class : Object
 	{
 		public Reflect.Field GetDeclaredField (string name) => new Reflect.Field ();
@@ -75,9 +62,7 @@ namespace Java.Lang
 
 	public class Runtime : Object
 	{
-		static readonly Runtime runtime = new Runtime ();
-
-		public static Runtime GetRuntime () => runtime;
+		public static Runtime GetRuntime () => new Runtime ();
 		public void Gc () => GC.Collect ();
 	}
 }

@@ -1,6 +1,5 @@
-// Stand-ins for the Android libraries that the app binds and that no registry serves for net10.0: Google Play
-// services' ads and analytics (no ad is fetched, nothing is sent), AndHUD's progress HUD and the
-// ColorPickerDialog. They keep the state that the host shows.
+// Stand-ins for Google Play services' ads and analytics (nothing is fetched or sent), AndHUD and
+// ColorPickerDialog, which no registry serves for net10.0. They keep the state that the host shows.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -73,7 +72,6 @@ namespace AndroidHUD
 	{
 		public static AndHUD Shared { get; } = new AndHUD ();
 
-		// The status shown, null while nothing is
 		public string Status { get; private set; }
 
 		public void Show (Context context, string status = null, int progress = -1, MaskType maskType = MaskType.Black) => Status = status ?? "";

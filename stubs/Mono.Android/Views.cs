@@ -1,6 +1,5 @@
-// Stand-in for Android's API (Xamarin.Android's Android.Views, Android.Views.InputMethods, Android.Widget,
-// Android.Webkit and Android.Graphics): views that keep the state and raise the events that the app uses,
-// with no drawing. Not Android.
+// Stand-in for Android's API (Xamarin.Android's Android.Views, .Widget, .Webkit and .Graphics): views that
+// keep their state and raise their events, drawing nothing. Not Android.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,8 +18,6 @@ namespace Android.Views
 	[Flags] public enum StatusBarVisibility { Visible = 0 }
 	[Flags] public enum SoftInput { AdjustResize = 16 }
 
-	public interface IViewParent { }
-
 	public class View : Java.Lang.Object
 	{
 		public View (Context context = null) { Context = context; }
@@ -30,7 +27,7 @@ namespace Android.Views
 		public ViewStates Visibility { get; set; }
 		public bool Enabled { get; set; } = true;
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
-		public IViewParent Parent { get; internal set; }
+		public ViewGroup Parent { get; internal set; }
 		public StatusBarVisibility SystemUiVisibility { get; set; }
 		public IBinder WindowToken => null;
 		public Color BackgroundColor { get; private set; }
@@ -48,7 +45,7 @@ namespace Android.Views
 		}
 	}
 
-	public class ViewGroup : View, IViewParent
+	public class ViewGroup : View
 	{
 		readonly List<View> children = new List<View> ();
 
@@ -138,9 +135,9 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-	public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+	public enum HideSoftInputFlags { NotAlways = 2 }
 
-	// There is no soft keyboard on the host: hiding it has nothing to do.
+	// The host has no soft keyboard
 	public class InputMethodManager : Java.Lang.Object
 	{
 		public bool HideSoftInputFromWindow (IBinder windowToken, HideSoftInputFlags flags) => true;
@@ -223,13 +220,7 @@ namespace Android.Widget
 		}
 	}
 
-	public interface ISpinnerAdapter
-	{
-		int Count { get; }
-		string GetItem (int position);
-	}
-
-	public class ArrayAdapter : Java.Lang.Object, ISpinnerAdapter
+	public class ArrayAdapter : Java.Lang.Object
 	{
 		readonly string[] items;
 
@@ -243,12 +234,12 @@ namespace Android.Widget
 
 	public class Spinner : View
 	{
-		public ISpinnerAdapter Adapter { get; set; }
+		public ArrayAdapter Adapter { get; set; }
 		public int SelectedItemPosition { get; private set; }
 		public void SetSelection (int position) => SelectedItemPosition = position;
 	}
 
-	// Shows the current tab's content and hides the others' as Android's TabHost does.
+	// Shows the current tab's content, hides the others'
 	public class TabHost : FrameLayout
 	{
 		readonly List<TabSpec> tabs = new List<TabSpec> ();
@@ -272,18 +263,17 @@ namespace Android.Widget
 			set {
 				if (value == current)
 					return;
-				if (current >= 0)
-					FindViewById<View> (tabs [current].content).Visibility = ViewStates.Gone;
 				current = value;
-				FindViewById<View> (tabs [current].content).Visibility = ViewStates.Visible;
+				tabs.ForEach (t => FindViewById<View> (t.content).Visibility = t == tabs [value] ? ViewStates.Visible : ViewStates.Gone);
 				TabChanged?.Invoke (this, new TabChangeEventArgs (CurrentTabTag));
 			}
 		}
 
 		public void SetCurrentTabByTag (string tag)
 		{
-			if (tabs.Any (t => t.Tag == tag))
-				CurrentTab = tabs.FindIndex (t => t.Tag == tag);
+			int index = tabs.FindIndex (t => t.Tag == tag);
+			if (index >= 0)
+				CurrentTab = index;
 		}
 
 		public class TabSpec : Java.Lang.Object
@@ -323,7 +313,6 @@ namespace Android.Widget
 
 namespace Android.Webkit
 {
-	// Keeps the page that it was given; nothing is drawn.
 	public class WebView : Views.View
 	{
 		public string Page { get; private set; }

@@ -1,5 +1,5 @@
-// Stand-in for the Android device: launches the app with an intent, runs it on one UI thread, takes a user's
-// taps as typed commands and prints the foreground screen after each (see README). Not Android.
+// Stand-in for the Android device: runs the app on one UI thread, takes taps as typed commands and prints the
+// screen after each (see README). Not Android.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,7 +25,6 @@ namespace FuriganaReader.Host
 	{
 		readonly BlockingCollection<Action> queue = new BlockingCollection<Action> ();
 		readonly Intent intent = new Intent (Intent.ActionMain);
-		bool quit;
 
 		// Arguments: [--data DIR] [--send MIME TEXT]
 		public Device (params string[] args)
@@ -44,14 +43,12 @@ namespace FuriganaReader.Host
 			thread.Start ();
 		}
 
-		public bool Ended => quit || ActivityThread.Left;
-
 		public static void Main (string[] args)
 		{
 			var device = new Device (args);
 			Console.Write (device.Start ());
 			string line;
-			while (!device.Ended && (line = Console.ReadLine ()) != null)
+			while (!ActivityThread.Left && (line = Console.ReadLine ()) != null && line.Trim () != "quit")
 				Console.Write (device.Command (line));
 		}
 
@@ -60,41 +57,35 @@ namespace FuriganaReader.Host
 		void Loop ()
 		{
 			SetSynchronizationContext (this);
-			foreach (var work in queue.GetConsumingEnumerable ())
-				Run (work);
-		}
-
-		static string Run (Action work)
-		{
-			try {
-				work ();
-				return "";
-			} catch (Exception e) {
-				Console.Error.WriteLine ("E/AndroidRuntime: FATAL EXCEPTION: " + e);
-				return "the app crashed\n";
+			foreach (var work in queue.GetConsumingEnumerable ()) {
+				try {
+					work ();
+				} catch (Exception e) {
+					Console.Error.WriteLine ("E/AndroidRuntime: FATAL EXCEPTION: " + e);
+				}
 			}
 		}
 
-		// Runs a step on the UI thread, then shows the screen once what the step posted has run
+		// Runs the step on the UI thread, then the screen once what the step posted has run
 		string Show (Func<string> step)
 		{
 			var done = new TaskCompletionSource<string> ();
+			string said = "the app crashed\n";
 			Post (_ => {
-				string said = null, crash = Run (() => said = step ());
-				Post (__ => done.SetResult (said + crash + Screen ()), null);
+				try {
+					said = step ();
+				} finally {
+					Post (__ => done.SetResult (said + Screen ()), null);
+				}
 			}, null);
 			return done.Task.Result;
 		}
 
 		// Launches the activity marked MainLauncher
-		public string Start ()
-		{
-			var main = Assembly.Load ("FuriganaReader").GetTypes ().First (t => t.GetCustomAttribute<ActivityAttribute> ()?.MainLauncher == true);
-			return Show (() => {
-				ActivityThread.Launch (main, intent);
-				return "";
-			});
-		}
+		public string Start () => Show (() => {
+			ActivityThread.Launch (Assembly.Load ("FuriganaReader").GetTypes ().First (t => t.GetCustomAttribute<ActivityAttribute> ()?.MainLauncher == true), intent);
+			return "";
+		});
 
 		public string Command (string line) => Show (() => Execute (line.Trim ().Split (' ', 3).Concat (new[] { "", "" }).ToArray ()));
 
@@ -106,45 +97,42 @@ namespace FuriganaReader.Host
 			var view = id == 0 ? null : activity.FindViewById<View> (id);
 			var dialog = ActivityThread.Dialog;
 			switch (words [0]) {
-			case "type" when view is EditText:
-				((EditText)view).Text = Unescape (words [2]);
-				view.RequestFocus ();
+			case "type" when view is EditText edit:
+				edit.Text = Unescape (words [2]);
+				edit.RequestFocus ();
 				break;
 			case "click" when view != null:
 				view.PerformClick ();
 				break;
-			case "tab":
-				var tabHost = Views (activity.Window.DecorView).OfType<TabHost> ().FirstOrDefault ();
-				tabHost?.SetCurrentTabByTag (words [1]);
-				return tabHost?.CurrentTabTag == words [1] ? "" : "no tab " + words [1] + "\n";
-			case "menu":
-				var menu = ActivityThread.OpenMenu ();
-				var item = menu?.FindItem (id);
-				if (menu != null && words [1] == "")
+			case "tab" when Views (activity.Window.DecorView).OfType<TabHost> ().FirstOrDefault () is TabHost tabHost:
+				tabHost.SetCurrentTabByTag (words [1]);
+				return tabHost.CurrentTabTag == words [1] ? "" : "no tab " + words [1] + "\n";
+			case "menu" when ActivityThread.OpenMenu () is IMenu menu:
+				var item = menu.FindItem (id);
+				if (words [1] == "")
 					return "menu: " + string.Join (", ", Enumerable.Range (0, menu.Size ()).Select (menu.GetItem)
 						.Select (i => res.GetResourceEntryName (i.ItemId) + " \"" + i.Title + "\"" + (i.IsEnabled ? "" : " (disabled)"))) + "\n";
 				if (item?.IsEnabled != true)
 					return "no enabled menu item " + words [1] + "\n";
 				activity.OnOptionsItemSelected (item);
 				break;
-			case "switch" when view is Switch && view.Enabled && (words [2] == "on" || words [2] == "off"):
-				((Switch)view).Checked = words [2] == "on";
+			case "switch" when view is Switch sw && sw.Enabled && (words [2] == "on" || words [2] == "off"):
+				sw.Checked = words [2] == "on";
 				break;
-			case "seek" when view is SeekBar:
-				((SeekBar)view).Progress = int.Parse (words [2]);
+			case "seek" when view is SeekBar seekBar && int.TryParse (words [2], out int progress):
+				seekBar.Progress = progress;
 				break;
-			case "select" when view is Spinner && int.TryParse (words [2], out int position) && position >= 0 && position < ((Spinner)view).Adapter.Count:
-				((Spinner)view).SetSelection (position);
+			case "select" when view is Spinner spinner && int.TryParse (words [2], out int position) && position >= 0 && position < spinner.Adapter.Count:
+				spinner.SetSelection (position);
 				break;
-			case "ok":
-			case "cancel":
-				var button = (dialog as AlertDialog)?.GetButton ((int)(words [0] == "ok" ? DialogButtonType.Positive : DialogButtonType.Negative));
-				if (button == null)
-					return "no " + words [0] + " button\n";
-				button.PerformClick ();
+			case "ok" when (dialog as AlertDialog)?.GetButton ((int)DialogButtonType.Positive) is Button ok:
+				ok.PerformClick ();
 				break;
-			case "pick" when dialog is ColorPickerDialog:
-				((ColorPickerDialog)dialog).Pick (ColorPickerDialog.HexToColor (words [1]));
+			case "cancel" when (dialog as AlertDialog)?.GetButton ((int)DialogButtonType.Negative) is Button cancel:
+				cancel.PerformClick ();
+				break;
+			case "pick" when dialog is ColorPickerDialog picker:
+				picker.Pick (ColorPickerDialog.HexToColor (words [1]));
 				break;
 			case "copy":
 				((ClipboardManager)activity.GetSystemService (Context.ClipboardService)).PrimaryClip = new ClipData (words [1], new ClipData.Item (Unescape (words [2])));
@@ -155,9 +143,6 @@ namespace FuriganaReader.Host
 			case "rotate":
 				if (activity.GetType ().GetCustomAttribute<ActivityAttribute> ().ConfigurationChanges.HasFlag (ConfigChanges.Orientation))
 					activity.OnConfigurationChanged (new Configuration ());
-				break;
-			case "quit":
-				quit = true;
 				break;
 			case "screen":
 				break;
@@ -198,25 +183,15 @@ namespace FuriganaReader.Host
 			return screen.ToString ();
 		}
 
-		static string State (View view)
-		{
-			switch (view) {
-			case TabHost tabHost:
-				return "tab " + tabHost.CurrentTabTag;
-			case Switch sw:
-				return (sw.Checked ? sw.TextOn : sw.TextOff) + (sw.Enabled ? " " : " (disabled) ") + sw.Text;
-			case TextView text:
-				return text.Text.Replace ("\n", "\\n") + (text.CurrentTextColor == 0 ? "" : " (colour " + Hex (text.CurrentTextColor) + ")");
-			case SeekBar seekBar:
-				return seekBar.Progress + " of " + seekBar.Max;
-			case Spinner spinner:
-				return spinner.Adapter.GetItem (spinner.SelectedItemPosition);
-			case WebView web:
-				return web.Page;
-			case AdView ad:
-				return (ad.AdRequested ? "ad requested" : "no ad requested") + ", unit " + ad.AdUnitId;
-			}
-			return view.BackgroundColor.ToArgb () == 0 ? "" : "background " + Hex (view.BackgroundColor.ToArgb ());
-		}
+		static string State (View view) => view switch {
+			TabHost tabHost => "tab " + tabHost.CurrentTabTag,
+			Switch sw => (sw.Checked ? sw.TextOn : sw.TextOff) + (sw.Enabled ? " " : " (disabled) ") + sw.Text,
+			TextView text => text.Text.Replace ("\n", "\\n") + (text.CurrentTextColor == 0 ? "" : " (colour " + Hex (text.CurrentTextColor) + ")"),
+			SeekBar seekBar => seekBar.Progress + " of " + seekBar.Max,
+			Spinner spinner => spinner.Adapter.GetItem (spinner.SelectedItemPosition),
+			WebView web => web.Page,
+			AdView ad => (ad.AdRequested ? "ad requested" : "no ad requested") + ", unit " + ad.AdUnitId,
+			_ => view.BackgroundColor.ToArgb () == 0 ? "" : "background " + Hex (view.BackgroundColor.ToArgb ())
+		};
 	}
 }

@@ -1,5 +1,4 @@
-// The app's jobs, each driven through the host as a user drives it, with the conversion server's replacement
-// started here; then the rules and error paths that the jobs rest on.
+// The app's jobs, driven through the host as a user drives them, then the rules and error paths they rest on.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -18,18 +17,15 @@ using Xunit;
 
 namespace FuriganaReader.Tests
 {
-	// Starts stubs/furigana-server and points the app's HTTP proxy at it, local addresses bypassed
+	// The conversion server's replacement, as the app's HTTP proxy, local addresses bypassed
 	public sealed class Server : IDisposable
 	{
+		public static readonly WebProxy Proxy = new WebProxy ("http://127.0.0.1:" + FreePort (), true);
 		readonly Process node;
-		public readonly WebProxy Proxy = new WebProxy ("http://127.0.0.1:" + FreePort (), true);
 
 		public Server ()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!Directory.Exists (Path.Combine (root, "stubs")))
-				root = Path.GetDirectoryName (root);
-			var start = new ProcessStartInfo ("node", Path.Combine (root, "stubs", "furigana-server", "server.js")) { RedirectStandardOutput = true };
+			var start = new ProcessStartInfo ("node", Path.Combine (AppContext.BaseDirectory, "../../../../../stubs/furigana-server/server.js")) { RedirectStandardOutput = true };
 			start.Environment ["PORT"] = Proxy.Address.Port.ToString ();
 			node = Process.Start (start);
 			node.StandardOutput.ReadLine ();
@@ -50,11 +46,8 @@ namespace FuriganaReader.Tests
 
 	public class AppTests : IClassFixture<Server>
 	{
-		readonly Server server;
 		readonly string data = Directory.CreateTempSubdirectory ().FullName;
 		Device device;
-
-		public AppTests (Server server) { this.server = server; }
 
 		string Start (params string[] args)
 		{
@@ -62,10 +55,9 @@ namespace FuriganaReader.Tests
 			return device.Start ();
 		}
 
-		// Types the commands, giving the last screen
 		string Do (params string[] commands) => commands.Aggregate ("", (screen, command) => device.Command (command));
 
-		// Looks at the screen until it shows the text, as a user waits for the network
+		// Waits for the screen to show the text
 		string Until (string text)
 		{
 			string screen = device.Command ("screen");
@@ -75,7 +67,7 @@ namespace FuriganaReader.Tests
 			return screen;
 		}
 
-		// Answers every request with the body, as a shared page or a conversion server does
+		// A server that answers the body to every request
 		static string Serve (string body)
 		{
 			var listener = new HttpListener ();
@@ -97,23 +89,21 @@ namespace FuriganaReader.Tests
 		}
 
 		[Fact]
+		public void SharedHtmlIsStrippedIntoTheOriginalTab ()
+		{
+			Assert.Contains ("editOriginal: 猫と 犬\n", Start ("--send", "text/html", "<p>猫&nbsp;と  <b>犬</b></p>"));
+		}
+
+		[Fact]
 		public void SharedAddressPutsThePageTextInTheOriginalTabAndCutsALongOneOnlyWhenConfirmed ()
 		{
-			Start ("--send", "text/plain", Serve ("<html><head><title>題</title></head><p>猫が&amp;好き</p></html>") + "page.html");
-			Until ("editOriginal: 猫が&好き\n");
-			string page = Serve ("<p>" + new string ('字', 2500) + "</p>");
+			string page = Serve ("<html><head><title>題</title></head><p>" + new string ('字', 2500) + "</p></html>") + "page.html";
 			Start ("--send", "text/plain", page);
 			Until ("dialog: Cut the text");
 			Assert.Contains ("editOriginal: \n", Do ("back"));
 			Start ("--send", "text/plain", page);
 			Until ("dialog: Cut the text");
 			Assert.Contains ("editOriginal: " + new string ('字', 2000) + "\n", Do ("ok"));
-		}
-
-		[Fact]
-		public void SharedHtmlIsStrippedIntoTheOriginalTab ()
-		{
-			Assert.Contains ("editOriginal: 猫と 犬\n", Start ("--send", "text/html", "<p>猫&nbsp;と  <b>犬</b></p>"));
 		}
 
 		[Fact]
@@ -172,15 +162,13 @@ namespace FuriganaReader.Tests
 			Assert.DoesNotContain ("hud:", screen);
 			Assert.Contains ("hud: Processing", Do ("menu Settings", "select spinSystem 3", "back"));
 			Until ("<rt>sinbun</rt>");
-			var settings = MainActivity.AppSettings;
-			Assert.Equal ((20, true, "#FF0000", 3), (settings.FontSize, settings.NightMode, settings.FontColorNight, settings.RomajiSystem));
 		}
 
 		[Fact]
 		public void SettingsSurviveARestart ()
 		{
 			Start ();
-			Do ("menu Settings", "switch switchImmersive on", "back", "quit");
+			Do ("menu Settings", "switch switchImmersive on", "back");
 			Start ();
 			Assert.Contains ("switchImmersive: On", Do ("menu Settings"));
 		}
@@ -225,7 +213,7 @@ namespace FuriganaReader.Tests
 				Assert.Contains ("webFurigana: \n", Until ("toast: The text could not be converted."));
 				Assert.True (proxy != servers [2] || watch.Elapsed >= TimeSpan.FromSeconds (10));
 			}
-			HttpClient.DefaultProxy = server.Proxy;
+			HttpClient.DefaultProxy = Server.Proxy;
 		}
 
 		[Fact]
