@@ -91,7 +91,7 @@ namespace FuriganaReader
 					IsAutoPasted = true;
 
 					// Extract content from Intent
-					string Url = this.Intent.GetStringExtra(Intent.ExtraText);
+					string Url = this.Intent.GetStringExtra(Intent.ExtraText) ?? string.Empty;
 
 					// Only shared text that starts with an http or https scheme is downloaded; any
 					// other plain text shared here is left unused, and IsAutoPasted is already
@@ -136,7 +136,7 @@ namespace FuriganaReader
 					IsAutoPasted = true;
 
 					// Extract content from Intent
-					string text = this.Intent.GetStringExtra(Intent.ExtraText);
+					string text = this.Intent.GetStringExtra(Intent.ExtraText) ?? string.Empty;
 
 					// Shared HTML is stripped in place without the 2000 character check used for
 					// downloaded pages.
@@ -180,6 +180,9 @@ namespace FuriganaReader
 			// Destroy AdView
 			if (GAdView != null)
 				GAdView.Destroy ();
+
+			if (GAI != null)
+				GAI.ReportActivityStop (this);
 			
 			base.OnDestroy ();
 		}

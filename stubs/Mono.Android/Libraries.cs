@@ -47,6 +47,7 @@ namespace Android.Gms.Analytics
 		public Tracker NewTracker (int configResId) => new Tracker ();
 		public void SetLocalDispatchPeriod (int dispatchPeriodInSeconds) { }
 		public void ReportActivityStart (Activity activity) { }
+		public void ReportActivityStop (Activity activity) { }
 	}
 
 	public class Tracker : Java.Lang.Object

@@ -31,7 +31,7 @@ namespace FuriganaReader.Host
 		{
 			int data = Array.IndexOf (args, "--data"), send = Array.IndexOf (args, "--send");
 			if (send >= 0)
-				intent = new Intent (Intent.ActionSend).SetType (args [send + 1]).PutExtra (Intent.ExtraText, Unescape (args [send + 2]));
+				intent = new Intent (Intent.ActionSend).SetType (args [send + 1]).PutExtra (Intent.ExtraText, Unescape (args.ElementAtOrDefault (send + 2)));
 			var thread = new Thread (Loop) { IsBackground = true };
 			ActivityThread.Task.Clear ();
 			ActivityThread.Toasts.Clear ();
@@ -152,7 +152,7 @@ namespace FuriganaReader.Host
 			return "";
 		}
 
-		static string Unescape (string text) => text.Replace ("\\n", "\n");
+		static string Unescape (string text) => text?.Replace ("\\n", "\n");
 		static string Hex (int argb) => "#" + (argb & 0xFFFFFF).ToString ("X6");
 
 		static IEnumerable<View> Views (View view)

@@ -92,6 +92,7 @@ namespace FuriganaReader.Tests
 		public void SharedHtmlIsStrippedIntoTheOriginalTab ()
 		{
 			Assert.Contains ("editOriginal: 猫と 犬\n", Start ("--send", "text/html", "<p>猫&nbsp;と  <b>犬</b></p>"));
+			Assert.DoesNotContain ("crashed", Start ("--send", "text/html", null));
 		}
 
 		[Fact]
@@ -104,6 +105,7 @@ namespace FuriganaReader.Tests
 			Start ("--send", "text/plain", page);
 			Until ("dialog: Cut the text");
 			Assert.Contains ("editOriginal: " + new string ('字', 2000) + "\n", Do ("ok"));
+			Assert.DoesNotContain ("crashed", Start ("--send", "text/plain", null));
 		}
 
 		[Fact]
