@@ -140,7 +140,7 @@ namespace FuriganaReader
 
 					// Shared HTML is stripped in place without the 2000 character check used for
 					// downloaded pages.
-					cWorker.SetContent(StripTagsCharArray(text));
+					cWorker.SetContent(StripTags(text));
 				}
 			}
 		}
@@ -392,7 +392,7 @@ namespace FuriganaReader
 			}
 		}
 
-		string StripTagsCharArray (string source)
+		string StripTags (string source)
 		{
 			// Removes every tag and the nbsp entity, then trims; other entities are left as they
 			// are. For example "<p>a&nbsp;b</p>" becomes "ab".
