@@ -105,7 +105,7 @@ namespace FuriganaReader
 							AndHUD.Shared.Show(this, this.Resources.GetString(Resource.String.Processing), maskType: global::AndroidHUD.MaskType.Black);
 
 							// Convert possible HTML string into plain text
-							string text = await global::System.Threading.Tasks.Task.Run(()=>Formatter.UnHtml(Result));
+							string text = await Task.Run(()=>Formatter.UnHtml(Result));
 					
 							// The HUD is dismissed here on every successful download, before the
 							// length check, so the dialog is not covered by the black mask.
@@ -385,9 +385,8 @@ namespace FuriganaReader
 				if (cManager.PrimaryClipDescription.HasMimeType ("text/plain")
 				    || cManager.PrimaryClipDescription.HasMimeType ("text/html")) {
 					// Peek at latest (0) clip item only. Calling Clipboard.Text or peeking at items > 0 will give errors.
-					ClipData.Item item = (ClipData.Item)cManager.PrimaryClip.GetItemAt (0);
-					string _text = item.Text;
-					cWorker.SetContent (_text);
+					ClipData.Item item = cManager.PrimaryClip.GetItemAt (0);
+					cWorker.SetContent (item.Text);
 				}
 			}
 		}
