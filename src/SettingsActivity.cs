@@ -101,7 +101,7 @@ namespace FuriganaReader
 
 			switchImmersive = FindViewById<Switch>(Resource.Id.switchImmersive);
 			LocalizeSwitch(switchImmersive);
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+			if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				switchImmersive.Checked = MainActivity.AppSettings.Immersive;
 			}
